@@ -13,6 +13,7 @@ namespace TMPro
             // Only ASCII digits are accepted; returning (char)0 rejects the character.
             if (ch >= '0' && ch <= '9')
             {
+                text = text.Insert(pos, ch.ToString());
                 pos += 1;
                 return ch;
             }
