@@ -99,12 +99,12 @@ public class JobTests
     [Fact]
     public void J6_HitInvincibilityAndSlowMotion()
     {
-        string hit = Run("V", "V");
+        string hit = Run("V", "-", "V");
         Assert.Equal(19, player.hp);
         Assert.Equal(1, Count(hit, "[sound] Got Hit Audio"));
         Assert.Equal(2, Engine.objects.Count(g => g.name == "Hit Particles(Clone)"));
         Assert.Equal(player.hitSlow, Time.timeScale);
-        Then("-*27");
+        Then("-*26");
         Assert.Equal(player.hitSlow, Time.timeScale);
         Then("-*4");
         Assert.Equal(1, Time.timeScale);
@@ -182,7 +182,7 @@ public class JobTests
         Assert.Equal(-10, GameScene.cam.position.z);
         Then("V");
         Vector3 off = GameScene.cam.position - Pos;
-        Assert.True(Math.Abs(off.x) <= 0.2f && Math.Abs(off.y) <= 0.2f && off.magnitude > 0);
+        Assert.True(Math.Abs(off.x) <= 0.2f && Math.Abs(off.y) <= 0.2f && ((Vector2)off).magnitude > 0);
         Then("-*10");
         Assert.Equal(0, (GameScene.cam.position - Pos - new Vector3(0, 0, -10)).magnitude, 3);
     }

@@ -58,7 +58,7 @@ namespace UnityEngine
         }
 
         // Gone at the end of the frame, with its children.
-        public static void Destroy(Object obj) => Engine.doomed.Add(obj);
+        public static void Destroy(Object obj) => Engine.doomed.Add((GameObject)obj);
     }
 
     public class GameObject : Object
@@ -187,7 +187,7 @@ namespace UnityEngine
     public static class Engine
     {
         public static List<GameObject> objects = new List<GameObject>();
-        internal static List<Object> doomed = new List<Object>();
+        internal static List<GameObject> doomed = new List<GameObject>();
         static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static string activeScene, pendingScene;
@@ -265,13 +265,11 @@ namespace UnityEngine
             foreach (ParticleSystem ps in All<ParticleSystem>()) ps.time += Time.deltaTime;
             phase++;
             Resume(2);
-            foreach (Object o in doomed) {
-                if (o is Component c) { c.gameObject.components.Remove(c); c.destroyed = true; continue; }
-                foreach (Transform t in ((GameObject)o).transform.Subtree()) {
+            foreach (GameObject g in doomed)
+                foreach (Transform t in g.transform.Subtree()) {
                     t.gameObject.destroyed = true;
                     objects.Remove(t.gameObject);
                 }
-            }
             doomed.Clear();
             if (pendingScene != null) {
                 Load(pendingScene);
