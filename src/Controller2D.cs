@@ -4,7 +4,7 @@ public class Controller2D : MonoBehaviour
 {
     public LayerMask collisionMask;
     public LayerMask enemyMask;
-    public int rayCount = 4;
+    const int rayCount = 4;
     const float skinWidth = 0.015f;
 
     public CollisionInfo collisions;
