@@ -98,8 +98,6 @@ public static class GameScene
         controller.collisionMask = 1 << GroundLayer;
         controller.enemyMask = 1 << EnemyLayer;
         player = p.AddComponent<Player>();
-        player.groundDamping = 0.05f;
-        player.inAirDamping = 0.1f;
         player.hp = 20;
         player.hitDamage = 2;
         player.attackRange = 0.6f;

@@ -144,14 +144,15 @@ public class FlyingSword : MonoBehaviour
                     for (int i = 0; i < enemies.Length; i++)
                     {
                         enemies[i].GetComponent<Enemy>().TakeDamage(spinDamage);
-                        timeBtwAttack = 0f;
                     }
+                    timeBtwAttack = 0f;
                     spinAttackCnt++;
                 }
                 timeBtwAttack += Time.deltaTime;
             }
 
             if (Input.GetKeyDown(KeyCode.C) && state != State.Gather && state != State.Spin && state != State.Spawn) {
+                enemiesHit.Clear();
                 state = State.Gather;
             }
         }

@@ -271,9 +271,8 @@ public class Player : MonoBehaviour
             Flip();
 
             var targetVelocityX = horizontalMove * runSpeed;
-            // The damping fields are used as SmoothDamp's smoothTime, so larger values reach
-            // runSpeed more slowly.
-            velocity.x = Mathf.SmoothDamp(velocity.x, targetVelocityX, ref velocityXSmoothing, (controller.collisions.isGrounded) ? groundDamping : inAirDamping);
+            // SmoothDamp's smoothTime is 1 / damping, so larger damping values reach runSpeed sooner.
+            velocity.x = Mathf.SmoothDamp(velocity.x, targetVelocityX, ref velocityXSmoothing, 1 / ((controller.collisions.isGrounded) ? groundDamping : inAirDamping));
         } else {
             velocity.x = 0;
         }
@@ -384,7 +383,7 @@ public class Player : MonoBehaviour
 	{
 		Gizmos.color = Color.red;
 		float sign = Mathf.Sign(transform.localScale.x);
-		Gizmos.DrawWireSphere(transform.position + new Vector3(sign * 0.45f, -0.05f), attackRange);
+		Gizmos.DrawWireSphere(transform.position + new Vector3(sign * 0.8f, 0), attackRange);
 	}
 
     public void Footstep() {

@@ -146,6 +146,10 @@ public class JobTests
         float[] xs = Swords.Select(s => s.transform.position.x).ToArray();
         Then("-*30");
         Assert.Equal(xs, Swords.Select(s => s.transform.position.x));
+
+        // Gathered mid-shot: the next shot still hits the enemy that shot had hit.
+        Run("X", "-*73", "C", "-*200");
+        Assert.True(GameScene.enemies[1] == null);
     }
 
     [Fact]
@@ -158,6 +162,16 @@ public class JobTests
         Then("-*65");
         Assert.Equal(hp - 2 * 3, GameScene.enemies[0].hp);
         Assert.All(Swords, s => Assert.NotEqual(Pos.x - 4, s.transform.position.x, 2));
+
+        // An enemy that comes into range after the spin began is still hit.
+        Run("LeftArrow*25", "X", "-*120");
+        Transform enemy = GameScene.enemies[0].transform;
+        enemy.position += new Vector3(0, 100);
+        Then("C", "-*50");
+        enemy.position -= new Vector3(0, 100);
+        hp = GameScene.enemies[0].hp;
+        Then("-*60");
+        Assert.True(GameScene.enemies[0].hp < hp);
     }
 
     [Fact]
@@ -259,7 +273,7 @@ public class JobTests
         string gizmos = Run("gizmos");
         Assert.Equal(20, Count(gizmos, "[gizmo] sphere"));
         Assert.Equal(2, Count(gizmos, "[gizmo] line"));
-        Assert.Contains("[gizmo] wire sphere (0.45, -0.05, 0.00) r 0.60", gizmos);
+        Assert.Contains("[gizmo] wire sphere (0.80, 0.00, 0.00) r 0.60", gizmos);
         Assert.Contains("[gizmo] wire sphere (1.30, 0.00, 0.00) r 0.80", gizmos);
     }
 
