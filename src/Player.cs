@@ -1,4 +1,7 @@
+using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public class Player : MonoBehaviour
 {
@@ -36,7 +39,7 @@ public class Player : MonoBehaviour
 	public float attackRange;
 	public float hitDamage;
 	public LayerMask enemyLayer;
-	private System.Collections.Generic.List<Collider2D> enemiesHit;
+	private List<Collider2D> enemiesHit;
 	private bool coroutineAllowed;
     public int swordSpawns;
     private bool swordSpawned;
@@ -67,7 +70,7 @@ public class Player : MonoBehaviour
         // no slow-motion runs at start.
         timeSinceHit = Mathf.Infinity;
         coroutineAllowed = true;
-        enemiesHit = new System.Collections.Generic.List<Collider2D>();
+        enemiesHit = new List<Collider2D>();
         // With the defaults (jumpHeight 4, timeToJumpApex 0.4), gravity is -2*4/0.16 = -50 and
         // jumpVelocity is 50*0.4 = 20.
         gravity = -(2 * jumpHeight) / Mathf.Pow(timeToJumpApex, 2);
@@ -144,7 +147,7 @@ public class Player : MonoBehaviour
         }
 
         if (Input.GetKeyDown(KeyCode.R)) {
-            UnityEngine.SceneManagement.SceneManager.LoadScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            SceneManager.LoadScene(SceneManager.GetActiveScene().name);
         }
 
         if (Input.GetKeyDown(KeyCode.V)) {
@@ -285,7 +288,7 @@ public class Player : MonoBehaviour
     /// <summary>
     /// A swing lasts 0.35 s of scaled time, and damage lands only between 0.1 and 0.2 s.
     /// </summary>
-    System.Collections.IEnumerator Attack()
+    IEnumerator Attack()
 	{
 		coroutineAllowed = false;
 		enemiesHit.Clear();
@@ -322,7 +325,7 @@ public class Player : MonoBehaviour
     /// The swords appear after a 0.5 s wind-up; all swordSpawns copies are created at the same
     /// point, 1.3 units ahead.
     /// </summary>
-    System.Collections.IEnumerator spawnSword () {
+    IEnumerator spawnSword () {
         coroutineAllowed = false;
         yield return new WaitForSeconds(0.5f);
         swordSpawned = true;
