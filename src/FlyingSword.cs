@@ -204,8 +204,6 @@ public class FlyingSword : MonoBehaviour
         }
 
         Vector3 difference = targetPos - transform.position;
-        Vector3 direction = difference / difference.magnitude;
-        direction.Normalize();
 
         //find the angle in degrees
         float rotationZ = Mathf.Atan2(difference.y, difference.x) * Mathf.Rad2Deg;
@@ -350,7 +348,6 @@ public class FlyingSword : MonoBehaviour
 
     void UpdateRoute() {
         float swordRot = transform.rotation.z;
-        Vector3 swordPos = transform.position;
         route.position = transform.position;
         if (clockwise) {
             route.GetChild(2).localPosition = new Vector3(-3.86f, -2.53f, 0f);
