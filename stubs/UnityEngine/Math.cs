@@ -25,7 +25,6 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public Vector3(float x, float y) : this(x, y, 0) { }
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
-        public void Normalize() { float m = magnitude; this = m > 1e-5f ? this / m : new Vector3(); }
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
